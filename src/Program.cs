@@ -40,7 +40,7 @@ namespace QuickUpdater
                 Directory.Delete("QuickTool");
             }
 
-            string UpdateURL = "https://updates.example/raw/latest";
+            string UpdateURL = args.Length > 0 ? args[0] : "https://updates.example/raw/latest";
 
             WebClient client = new WebClient();
 
