@@ -10,6 +10,7 @@ namespace QuickUpdater
     {
         static void Main(string[] args)
         {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             Process[] processlist = Process.GetProcesses();
 
             foreach (Process process in processlist)
@@ -17,6 +18,7 @@ namespace QuickUpdater
                 if (process.ProcessName.Contains("Quick Tool"))
                 {
                     process.Kill();
+                    process.WaitForExit();
                     Console.WriteLine("Tool seems to still be opened, killed the process!");
                 }
             }
@@ -37,7 +39,7 @@ namespace QuickUpdater
                     {
                     }
                 }
-                Directory.Delete("QuickTool");
+                Directory.Delete("QuickTool", true);
             }
 
             string UpdateURL = args.Length > 0 ? args[0] : "https://updates.example/raw/latest";
@@ -79,7 +81,7 @@ namespace QuickUpdater
 
             try
             {
-                Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory("./QuickTool", "./");
+                Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory("./QuickTool", "./", true);
             }
             catch (Exception)
             {
