@@ -146,7 +146,7 @@ namespace QuickUpdater
             string line = Console.ReadLine();
             if (line == "y")
             {
-                Process process = Process.Start("./Quick Tool.exe");
+                Process.Start("./Quick Tool.exe");
                 Environment.Exit(0);
             }
             else
